@@ -1,0 +1,6 @@
+namespace SetupAndCalibration
+{
+    class StandardMessages
+    {
+    }
+}
