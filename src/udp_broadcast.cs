@@ -84,7 +84,7 @@ namespace SetupAndCalibration
             client.Client.SendTimeout = 1000;
             client.Client.ReceiveTimeout = 1000;
 
-            IPEndPoint sendPoint = new IPEndPoint(IPAddress.Broadcast, port);
+            IPEndPoint sendPoint = new IPEndPoint(IPAddress.Parse(Properties.Settings.Default.BroadcastAddress), port);
 
             client.Send(PING, PING.Length, sendPoint);
 

@@ -146,7 +146,7 @@ namespace SetupAndCalibration
 
                 // Broadcast reaches the device even when its current address is unknown or on
                 // another subnet.
-                IPEndPoint remoteHardwareIP = new IPEndPoint(IPAddress.Broadcast, 1342);
+                IPEndPoint remoteHardwareIP = new IPEndPoint(IPAddress.Parse(Properties.Settings.Default.BroadcastAddress), 1342);
 
                 sender.Send(sendBytes, sendBytes.Length, remoteHardwareIP);
                 sender.Close();

@@ -14,5 +14,16 @@ namespace SetupAndCalibration.Properties
                 return defaultInstance;
             }
         }
+
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("255.255.255.255")]
+        public string BroadcastAddress
+        {
+            get
+            {
+                return ((string)(this["BroadcastAddress"]));
+            }
+        }
     }
 }
