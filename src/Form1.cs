@@ -108,9 +108,18 @@ namespace SetupAndCalibration
         {
             DHCPon = dhcpOnButton.Checked;
             DHCPoff = dhcpOffButton.Checked;
-            IPv4 = ToNumbers(ipBox.Text);
-            Gateway = ToNumbers(gatewayBox.Text);
-            SubnetMask = ToNumbers(subnetMaskBox.Text);
+            try
+            {
+                IPv4 = ToNumbers(ipBox.Text);
+                Gateway = ToNumbers(gatewayBox.Text);
+                SubnetMask = ToNumbers(subnetMaskBox.Text);
+            }
+            catch (Exception error)
+            {
+                //a mistyped address: nothing is sent, the error is logged as Send_IPReset does.
+                Console.WriteLine(error.ToString());
+                return;
+            }
 
             udp_broadcast_IPReset reset = new udp_broadcast_IPReset();
             reset.Send_IPReset();
