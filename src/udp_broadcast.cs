@@ -86,13 +86,18 @@ namespace SetupAndCalibration
 
             IPEndPoint sendPoint = new IPEndPoint(IPAddress.Parse(Properties.Settings.Default.BroadcastAddress), port);
 
-            client.Send(PING, PING.Length, sendPoint);
+            try
+            {
+                client.Send(PING, PING.Length, sendPoint);
 
-            // Replies are collected only after the single broadcast, so a device must answer
-            // within the 1000 ms receive timeout or it is not listed.
-            ReceiveAll();
-
-            client.Close();
+                // Replies are collected only after the single broadcast, so a device must answer
+                // within the 1000 ms receive timeout or it is not listed.
+                ReceiveAll();
+            }
+            finally
+            {
+                client.Close();
+            }
         }
 
         //Recieve one sensor information

@@ -149,12 +149,15 @@ namespace SetupAndCalibration
                 IPEndPoint remoteHardwareIP = new IPEndPoint(IPAddress.Parse(Properties.Settings.Default.BroadcastAddress), 1342);
 
                 sender.Send(sendBytes, sendBytes.Length, remoteHardwareIP);
-                sender.Close();
 
             }
             catch (Exception e)
             {
                 Console.WriteLine(e.ToString());
+            }
+            finally
+            {
+                sender.Close();
             }
 
         }
