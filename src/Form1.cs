@@ -74,7 +74,16 @@ namespace SetupAndCalibration
         private void searchButton_Click(object sender, EventArgs e)
         {
             udp_broadcast broadcast = new udp_broadcast();
-            broadcast.Send_Recieve();
+            try
+            {
+                broadcast.Send_Recieve();
+            }
+            catch (Exception error)
+            {
+                //no network, for one: the PING was not sent.
+                messageBox.Text = "Search failed: " + error.Message;
+                return;
+            }
             messageBox.Text = broadcast.message;
 
             foreach (sensor_info info in broadcast.sensor_list)
@@ -113,16 +122,14 @@ namespace SetupAndCalibration
                 IPv4 = ToNumbers(ipBox.Text);
                 Gateway = ToNumbers(gatewayBox.Text);
                 SubnetMask = ToNumbers(subnetMaskBox.Text);
+                udp_broadcast_IPReset reset = new udp_broadcast_IPReset();
+                reset.Send_IPReset();
             }
             catch (Exception error)
             {
-                //a mistyped address: nothing is sent, the error is logged as Send_IPReset does.
-                Console.WriteLine(error.ToString());
-                return;
+                //a mistyped address or no sensor chosen: nothing is sent, and the user is told.
+                messageBox.AppendText(Environment.NewLine + "Reset not sent: " + error.Message);
             }
-
-            udp_broadcast_IPReset reset = new udp_broadcast_IPReset();
-            reset.Send_IPReset();
         }
 
         //"192.168.0.10" gives {192, 168, 0, 10}.

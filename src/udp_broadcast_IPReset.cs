@@ -51,8 +51,8 @@ namespace SetupAndCalibration
         public void Send_IPReset()
         {
             mac = Form1.selectedMAC;
-            // The string must be at least 17 bytes long, or the indexing below throws and the
-            // error is only logged.
+            // The string must be at least 17 bytes long, or the indexing below throws, nothing is
+            // sent and the error goes to the caller.
             cbytearray = Encoding.Default.GetBytes(mac);
 
             UdpClient sender = new UdpClient();
@@ -154,6 +154,7 @@ namespace SetupAndCalibration
             catch (Exception e)
             {
                 Console.WriteLine(e.ToString());
+                throw;
             }
             finally
             {
