@@ -95,7 +95,6 @@ namespace SetupAndCalibration
                 // from a previous send.
                 for (uint m = 4; m < 28; m++)
                 {
-                    sendBytes[m] = (byte)m;
                     sendBytes[m] = 0x0;
                 }
 
