@@ -51,14 +51,14 @@ namespace SetupAndCalibration
             StringBuilder hex = new StringBuilder(ba.Length * 2);
 
             // The first byte gets no leading colon; e.g. {0x00,0x1A,0x2B} gives "00:1a:2b".
-            bool IsColon = true;
+            bool IsFirst = true;
 
             foreach(byte b in ba)
             {
-                if (IsColon)
+                if (IsFirst)
                 {
                     hex.AppendFormat("{0:x2}", b);
-                    IsColon = false;
+                    IsFirst = false;
                 }
                 else
                 {
