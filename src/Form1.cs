@@ -122,8 +122,7 @@ namespace SetupAndCalibration
                 IPv4 = ToNumbers(ipBox.Text);
                 Gateway = ToNumbers(gatewayBox.Text);
                 SubnetMask = ToNumbers(subnetMaskBox.Text);
-                udp_broadcast_IPReset reset = new udp_broadcast_IPReset();
-                reset.Send_IPReset();
+                new udp_broadcast_IPReset().Send_IPReset();
             }
             catch (Exception error)
             {
